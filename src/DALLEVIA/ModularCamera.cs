@@ -102,7 +102,7 @@ namespace DALLEVIA
         #region Zoom and Fading
         private void HandleCameraZoom()
         {
-            if (config.zoom == ZoomMethod.ScrollWheel)
+            if (config.zoom == ZoomMethod.Enabled)
             {
                 float scroll = controls.scrollDelta;
 
@@ -168,7 +168,7 @@ namespace DALLEVIA
         private void HandleCameraRotateAround()
         {
             // When camera is rotating
-            if (config.cameraRotateAround == RotateAround.Enable)
+            if (config.cameraRotateAround == RotateCameraAround.LeftMouseButtonDown)
             {
                 if (controls.isFire1Pressed)
                 {
@@ -194,7 +194,7 @@ namespace DALLEVIA
                 }
 
                 // Snap the camera back to its original rotation when not rotating
-                else if (config.cameraSnapping == CameraSnapping.Enable)
+                else if (config.cameraSnapping == CameraSnapping.Always)
                 {
                     SnapCameraBack();
                     // While returning, the targets are zeroed so the next orbit starts from
@@ -212,7 +212,7 @@ namespace DALLEVIA
 
                 if (controls.isFire2Pressed) // Fire2 is rmb on the mouse
                 {
-                    if (config.rotateMouse != RotateMouse.Always)
+                    if (config.rotateMouse != RotateMouse.MouseMovement)
                     {
                         SnapCameraBack();
                         if (!snappedBack) { targetPitch = 0; targetYaw = 0; rotateTargetPitch = 0; }
@@ -244,7 +244,7 @@ namespace DALLEVIA
                     CameraTarget.transform.localRotation = Quaternion.Slerp(CameraTarget.transform.localRotation, targetRotation, Time.deltaTime * 10f);
                 }
             }
-            if (config.rotateMouse == RotateMouse.Always)
+            if (config.rotateMouse == RotateMouse.MouseMovement)
             {
                 if (controls.currentMouse.sqrMagnitude >= _threshold)
                 {
@@ -271,7 +271,7 @@ namespace DALLEVIA
                     transform.Rotate(Vector3.up * config.rotateMouseSpeedX * 10f * controls.currentMouse.x * Time.deltaTime);
                 }
             }
-            if (config.rotateMouse == RotateMouse.Always && controls.currentMouse.sqrMagnitude >= _threshold)
+            if (config.rotateMouse == RotateMouse.MouseMovement && controls.currentMouse.sqrMagnitude >= _threshold)
             {
                 transform.Rotate(Vector3.up * config.rotateMouseSpeedX * 10f * controls.currentMouse.x * Time.deltaTime);
             }
@@ -313,9 +313,8 @@ namespace DALLEVIA
 
         public void CursorSettings()
         {
-            if (config.hideCursor == HideMouseCursor.Disabled)
+            if (config.hideCursor == HideMouseCursor.Always)
             {
-                // In this mode Disabled means the cursor is always hidden.
                 Cursor.visible = false;
             }
             else if (config.hideCursor == HideMouseCursor.Never)
@@ -342,9 +341,8 @@ namespace DALLEVIA
                 }
             }
 
-            if (config.cursorMovement == CursorMovement.Disabled)
+            if (config.cursorMovement == CursorMovement.Confined)
             {
-                // Disabled confines the cursor to the window rather than freeing it.
                 Cursor.lockState = CursorLockMode.Confined;
             }
             else if (config.cursorMovement == CursorMovement.Locked)

@@ -41,6 +41,7 @@ namespace DALLEVIA
             CCSettings();
             SetJumpVariables();
             GroundCheckHelper();
+            HeadCheckHelper();
             HandleCrouching();
             HandleFalling();
 
@@ -222,18 +223,14 @@ namespace DALLEVIA
             }
             else if (isFalling)
             {
-                float previousYVelocity = playerMovement.y;
                 float newYVelocity = playerMovement.y + gravity * config.fallMultipler * Time.deltaTime;
-                float nextYVelocity = Mathf.Max((previousYVelocity + newYVelocity) * .5f, -20.0f);
-                playerMovement.y = nextYVelocity;
+                playerMovement.y = Mathf.Max(newYVelocity, -20.0f);
                 isCrouching = false;
             }
             else
             {
-                float previousYVelocity = playerMovement.y;
                 float newYVelocity = playerMovement.y + gravity * Time.deltaTime;
-                float nextYVelocity = Mathf.Max((previousYVelocity + newYVelocity) * .5f, -20.0f);
-                playerMovement.y = nextYVelocity;
+                playerMovement.y = Mathf.Max(newYVelocity, -20.0f);
             }
         }
 
@@ -277,6 +274,12 @@ namespace DALLEVIA
             }
 
             HandleMovingPlatform();
+        }
+
+        void HeadCheckHelper() // Ray cast facing up, as high as the standing character.
+        {
+            RaycastHit hit;
+            headCollision = Physics.Raycast(transform.position, transform.up, out hit, config.ccHeight);
         }
 
         void HandleMovingPlatform()
