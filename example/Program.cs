@@ -83,9 +83,11 @@ public class Scene
         var held = new Dictionary<string, float[]>();
         foreach (string[] input in words.Skip(1).Select(w => w.Split('=')))
         {
-            int axes = input[0] == "Move" || input[0] == "Mouse" ? 2 : 1;
-            held[Array.IndexOf(Actions, input[0]) >= 0 ? input[0] : throw new FormatException(input[0])] =
-                input.Length == 1 && axes == 1 ? new[] { 1f } : Numbers(input[input.Length - 1], axes);
+            if (Array.IndexOf(Actions, input[0]) < 0 || input.Length > 2)
+            {
+                throw new FormatException(input[0]);
+            }
+            held[input[0]] = input.Length == 1 && Axes(input[0]) == 1 ? new[] { 1f } : Numbers(input[^1], Axes(input[0]));
         }
         foreach (string action in Actions)
         {
@@ -118,6 +120,8 @@ public class Scene
         }
     }
 
+    static int Axes(string action) => action == "Move" || action == "Mouse" ? 2 : 1;
+
     static float[] Numbers(string text, int count)
     {
         float[] numbers = text.Split(',').Select(n => float.Parse(n, NumberStyles.Float, CultureInfo.InvariantCulture)).ToArray();
@@ -129,7 +133,7 @@ public class Scene
     {
         if (Mode == PlayerInputSystem.NewInput)
         {
-            InputAction.Actuate(action, action == "Move" || action == "Mouse" ? new Vector2(value[0], value[1]) : value[0]);
+            InputAction.Actuate(action, Axes(action) == 2 ? new Vector2(value[0], value[1]) : value[0]);
         }
         else if (action == "Move")
         {
