@@ -196,7 +196,7 @@ public class JobTests
     public void BothInputSystemsDriveTheSameMovement()
     {
         const string script = "set running HoldButton\n2\n20 Move=0,1 Run\n20 Move=0,1\nset running Toggle\n1 Run\n20 Move=0,1\n1 Run\n" +
-            "1 Crouch\n20 Move=0,-1\n1 Crouch\n3\n15 Jump";
+            "1 Crouch\n20 Move=0,-1\n1 Crouch\n5 MouseScroll=-1\n5 MouseScroll=1\n3\n15 Jump";
         Scene legacy = Play(script), newInput = Play(script, PlayerInputSystem.NewInput);
         Assert.Equal(legacy.State(), newInput.State());
         Assert.Equal(7.2f - 0.8f, Position(newInput).z, 2);
@@ -221,6 +221,8 @@ public class JobTests
         var never = Play("set rotateMouse Disabled\n2\n10 Fire2 Mouse=1,1");
         Assert.Equal(0f, Yaw(never), 2);
         Assert.Equal(0f, Target(never).x, 2);
+        var newInput = Play("set rotateMouse MouseMovement\n2\n10 Mouse=20,0\n10 Mouse=40,0", PlayerInputSystem.NewInput);
+        Assert.Equal(60f, Yaw(newInput), 2);
     }
 
     [Fact]
@@ -294,6 +296,8 @@ public class JobTests
         Assert.True(Cursor.visible);
         scene.Run("1 Fire1");
         Assert.False(Cursor.visible);
+        scene.Run("1");
+        Assert.True(Cursor.visible);
 
         Play("set cursorMovement Locked\n1");
         Assert.Equal(CursorLockMode.Locked, Cursor.lockState);

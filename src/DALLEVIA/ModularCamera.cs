@@ -329,6 +329,10 @@ namespace DALLEVIA
             {
                 Cursor.visible = false;
             }
+            else if (config.hideCursor == HideMouseCursor.OnLeftMouseDown || config.hideCursor == HideMouseCursor.OnRightMouseDown)
+            {
+                Cursor.visible = true;
+            }
             else if (config.hideCursor == HideMouseCursor.EitherMouseDown)
             {
                 if (controls.isFire1Pressed || controls.isFire2Pressed)

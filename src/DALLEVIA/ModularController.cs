@@ -69,13 +69,14 @@ namespace DALLEVIA
                 {
                     resultingSpeed = config.runSpeed;
                 }
-                else if (controls.newHorizontal != 0 && controls.vertical != 0)
-                {
-                    resultingSpeed = resultingSpeed * 0.9f;
-                }
                 else
                 {
                     resultingSpeed = config.baseSpeed;
+                }
+
+                if (controls.newHorizontal != 0 && controls.vertical != 0)
+                {
+                    resultingSpeed = resultingSpeed * 0.9f;
                 }
 
                 // Apply movement.
@@ -249,7 +250,7 @@ namespace DALLEVIA
                 {
                     isSliding = true;
                     playerMovement.x += config.slideSpeed * slopeAngle * v2.x; // We use slopeAngle for both so that sliding down a 90 angle
-                    playerMovement.z = config.slideSpeed * slopeAngle * v2.z; // applies a 90 value as well so movement isn't weird.
+                    playerMovement.z += config.slideSpeed * slopeAngle * v2.z; // applies a 90 value as well so movement isn't weird.
                     isCrouching = false;
                 }
                 else

@@ -192,8 +192,10 @@ namespace DALLEVIA
             playerInput.Character.Jump.canceled += OnJumpInput;
             playerInput.Character.MouseScroll.started += OnMouseScrollInput;
             playerInput.Character.MouseScroll.canceled += OnMouseScrollInput;
+            playerInput.Character.MouseScroll.performed += OnMouseScrollInput;
             playerInput.Character.Mouse.started += OnMouseInput;
             playerInput.Character.Mouse.canceled += OnMouseInput;
+            playerInput.Character.Mouse.performed += OnMouseInput;
         }
 
         void OnEnable()
