@@ -15,8 +15,8 @@ namespace DALLEVIA
         private ControllerConfig config;
         private ModularController controller;
         private CharacterController cc;
-        private Cinemachine3rdPersonFollow vcam;
-        private CinemachineVirtualCamera vcambase;
+        private Cinemachine3rdPersonFollow thirdPersonFollow;
+        private CinemachineVirtualCamera virtualCamera;
 
         public GameObject CameraTarget;
         public GameObject crosshair;
@@ -45,8 +45,8 @@ namespace DALLEVIA
             controller = GetComponent<ModularController>();
             config = controller.config;
             cc = GetComponent<CharacterController>();
-            vcam = GetComponentInChildren<CinemachineVirtualCamera>().GetCinemachineComponent<Cinemachine3rdPersonFollow>();
-            vcambase = GetComponentInChildren<CinemachineVirtualCamera>();
+            thirdPersonFollow = GetComponentInChildren<CinemachineVirtualCamera>().GetCinemachineComponent<Cinemachine3rdPersonFollow>();
+            virtualCamera = GetComponentInChildren<CinemachineVirtualCamera>();
 
             InitialCameraSetup();
         }
@@ -114,7 +114,7 @@ namespace DALLEVIA
                 currentZoom = Mathf.Clamp(currentZoom, config.minZoom, config.maxZoom);
                 // Eases toward the clamped target. For example, zoomDampining 5 at 60 fps covers
                 // about 8% of the gap per frame.
-                vcam.CameraDistance = Mathf.Lerp(vcam.CameraDistance, currentZoom, config.zoomDampining * Time.deltaTime);
+                thirdPersonFollow.CameraDistance = Mathf.Lerp(thirdPersonFollow.CameraDistance, currentZoom, config.zoomDampining * Time.deltaTime);
             }
 
             HandleFading();
@@ -280,7 +280,7 @@ namespace DALLEVIA
 
         public void InitialCameraSetup()
         {
-            vcambase.Follow = CameraTarget.transform;
+            virtualCamera.Follow = CameraTarget.transform;
             // Snap-back target. It is captured only here, so calling this again re-captures the
             // current rotation.
             originalRotation = CameraTarget.transform.localRotation;
@@ -301,12 +301,12 @@ namespace DALLEVIA
             if (config.zoom == ZoomMethod.Disabled)
             {
                 // Applied every frame, so while zoom is disabled the camera sits at the target.
-                vcam.CameraDistance = 0f;
+                thirdPersonFollow.CameraDistance = 0f;
                 currentZoom = 0f;
             }
 
             // Tweaking the offset
-            vcam.ShoulderOffset = config.cameraPositionOffset;
+            thirdPersonFollow.ShoulderOffset = config.cameraPositionOffset;
             // Adjustments required for vertical movement of the camera.
             CameraTarget.transform.localPosition = new Vector3(CameraTarget.transform.localPosition.x, (cc.height * 0.8f) + config.cameraPositionOffset.y, config.cameraPositionOffset.z + -0.15f);
         }
