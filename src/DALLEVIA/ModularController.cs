@@ -240,17 +240,17 @@ namespace DALLEVIA
             RaycastHit hitInfo;
             if (config.sliding != SlidingMethod.Disabled && Physics.Raycast(transform.position, Vector3.down, out hitInfo, 1.5f))
             {
-                Vector3 v1 = hitInfo.normal;
-                float slopeAngle = Vector3.Angle(v1, Vector3.up); // 90 for vertical walls, 45 for angles.
-                Vector3 v2 = new Vector3(v1.x, -v1.y, v1.z);
+                Vector3 normal = hitInfo.normal;
+                float slopeAngle = Vector3.Angle(normal, Vector3.up); // 90 for vertical walls, 45 for angles.
+                Vector3 slideDirection = new Vector3(normal.x, -normal.y, normal.z);
 
-                Vector3.OrthoNormalize(ref v1, ref v2);
+                Vector3.OrthoNormalize(ref normal, ref slideDirection);
 
                 if (slopeAngle > config.maxSlopeAngle) // Angle has to be greater than the slopeLimit or it wont slide.
                 {
                     isSliding = true;
-                    playerMovement.x += config.slideSpeed * slopeAngle * v2.x; // We use slopeAngle for both so that sliding down a 90 angle
-                    playerMovement.z += config.slideSpeed * slopeAngle * v2.z; // applies a 90 value as well so movement isn't weird.
+                    playerMovement.x += config.slideSpeed * slopeAngle * slideDirection.x; // We use slopeAngle for both so that sliding down a 90 angle
+                    playerMovement.z += config.slideSpeed * slopeAngle * slideDirection.z; // applies a 90 value as well so movement isn't weird.
                     isCrouching = false;
                 }
                 else
@@ -279,8 +279,7 @@ namespace DALLEVIA
 
         void HeadCheckHelper() // Ray cast facing up, as high as the standing character.
         {
-            RaycastHit hit;
-            headCollision = Physics.Raycast(transform.position, transform.up, out hit, config.ccHeight);
+            headCollision = Physics.Raycast(transform.position, transform.up, out _, config.ccHeight);
         }
 
         void HandleMovingPlatform()
